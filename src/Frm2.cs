@@ -77,8 +77,8 @@ namespace Mem
 
         public void SaveTheme(string name, Theme th)
         {
-            SetMasterTheme(name);
             themes[name] = th;
+            SetMasterTheme(name);
 
             string path = config_root + @"\themes.mem";
             StreamWriter sw = new StreamWriter(path);
