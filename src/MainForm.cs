@@ -13,7 +13,7 @@ namespace Mem
         internal TextBox content = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Both };
         internal ComboBox themeList = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         internal Label alarmName = new Label { AutoSize = true, Padding = new Padding(6) };
-        internal Dictionary<string, MyAlaram> alarms;
+        private Dictionary<string, MyAlaram> alarms;
         private Lib lib;
         private ThemeManager themes;
         private Theme theme;
@@ -76,7 +76,7 @@ namespace Mem
             return nodes[name] ?? nodes.Add(name, name);
         }
 
-        internal bool TrialFull()
+        private bool TrialFull()
         {
             return Lib.IsTrial && tree.GetNodeCount(true) >= Lib.TrialNodeLimit;
         }
