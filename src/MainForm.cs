@@ -117,7 +117,7 @@ namespace Mem
             tree.SelectedNode.Remove();
         }
 
-        internal void ApplyTheme(Theme th)
+        private void ApplyTheme(Theme th)
         {
             theme = th;
             BackColor = th.frmBgColor;
