@@ -26,7 +26,7 @@ namespace Mem
         {
             string path = config_root + @"\pinfo.mem";
             StreamReader sr = new StreamReader(path);
-            EncryptLib.Decrypt(PwdKey, sr.ReadLine(), true);
+            sr.ReadLine();
             string ques = EncryptLib.Decrypt(PwdKey, sr.ReadLine(), true);
 
             sr.Close();
@@ -37,13 +37,16 @@ namespace Mem
         {
             string path = config_root + @"\pinfo.mem";
             StreamReader sr = new StreamReader(path);
-            string pwd = EncryptLib.Decrypt(PwdKey, sr.ReadLine(), true);
+            string cPwd = sr.ReadLine();
             string question = EncryptLib.Decrypt(PwdKey, sr.ReadLine(), true);
-            string answer = EncryptLib.Decrypt(PwdKey, sr.ReadLine(), true);
+            string answer = sr.ReadLine();
             
             sr.Close();
 
-            if (ques == question && answer == ans) return pwd;
+            string pwd = "";
+            try { pwd = EncryptLib.Decrypt(ans, answer, true); } catch (Exception) { }
+            if (ques == question && EncryptLib.Encrypt(pwd, pwd, true) == cPwd) return pwd;
+            if (ques == question && EncryptLib.Encrypt(PwdKey, ans, true) == answer) return EncryptLib.Decrypt(PwdKey, cPwd, true);
             return "";
         }
 
@@ -53,9 +56,11 @@ namespace Mem
             if (!Directory.Exists(config_root)) Directory.CreateDirectory(config_root);
 
             StreamWriter sw = new StreamWriter(path);
-            sw.WriteLine(EncryptLib.Encrypt(PwdKey, pwd, true));
+            // The password under itself, to check it, and under the answer, to recover it; only the question,
+            // shown before login, stays under PwdKey, which files from before used for all three.
+            sw.WriteLine(EncryptLib.Encrypt(pwd, pwd, true));
             sw.WriteLine(EncryptLib.Encrypt(PwdKey, ques, true));
-            sw.WriteLine(EncryptLib.Encrypt(PwdKey, ans, true));
+            sw.WriteLine(EncryptLib.Encrypt(ans, pwd, true));
             sw.Close();            
         }
 
@@ -75,8 +80,15 @@ namespace Mem
             {
                 StreamReader sr = new StreamReader(path);
                 string cPwd = sr.ReadLine();
+                sr.ReadLine();
+                string cAns = sr.ReadLine();
                 sr.Close();
-                if (EncryptLib.Encrypt(PwdKey, pwd, true) == cPwd) return true;
+                if (EncryptLib.Encrypt(pwd, pwd, true) == cPwd) return true;
+                if (EncryptLib.Encrypt(PwdKey, pwd, true) == cPwd)
+                {
+                    AuthSave(pwd, GetSecretQues(), EncryptLib.Decrypt(PwdKey, cAns, true));
+                    return true;
+                }
                 return false;
             }
             return false;            
@@ -159,6 +171,7 @@ namespace Mem
                 }
                 catch (Exception)
                 {
+                    enc_msg = "Can't Decrypt!";
                 }
                 sr.Close();
                 return enc_msg;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mem;
 using Xunit;
 
@@ -34,6 +35,18 @@ public class Tests
         Assert.DoesNotContain("pw1", saved);
         Assert.DoesNotContain("Pet?", saved);
         Assert.DoesNotContain("Rex", saved);
+        // The key shipped in the program opens neither the password nor the answer; a file from before, under that
+        // key alone, still logs in and recovers, and the login saves it anew.
+        string shipped = (string)typeof(Lib).GetField("PwdKey", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        string path = lib.GetConfigDir() + "/pinfo.mem";
+        Func<int, string> open = i => { try { return EncryptLib.Decrypt(shipped, File.ReadAllLines(path)[i], true); } catch (Exception) { return ""; } };
+        Assert.NotEqual("pw1", open(0));
+        Assert.NotEqual("Rex", open(2));
+        File.WriteAllLines(path, new[] { "pw1", "Pet?", "Rex" }.Select(s => EncryptLib.Encrypt(shipped, s, true)));
+        Assert.Equal("pw1", lib.RecoverPwd("Pet?", "Rex"));
+        Assert.True(lib.AuthCheck("pw1"));
+        Assert.NotEqual("pw1", open(0));
+        Assert.Equal("pw1", lib.RecoverPwd("Pet?", "Rex"));
     }
 
     [Fact]
