@@ -196,7 +196,7 @@ namespace Mem
             return converter.ConvertToInvariantString(val);
         }
 
-        public void SaveAlarms(Dictionary<string, Mem.MyAlaram> alarms)
+        public void SaveAlarms(Dictionary<string, MyAlaram> alarms)
         {
             string path = config_root + @"\alarm.mem";
             StreamWriter sw = new StreamWriter(path);
@@ -211,9 +211,9 @@ namespace Mem
             sw.Close();
         }
 
-        public Dictionary<string, Mem.MyAlaram> ReadAlarms()
+        public Dictionary<string, MyAlaram> ReadAlarms()
         {
-            Dictionary<string, Mem.MyAlaram> list = new Dictionary<string, Mem.MyAlaram>();
+            Dictionary<string, MyAlaram> list = new Dictionary<string, MyAlaram>();
             string path = config_root + @"\alarm.mem";
             if (!File.Exists(path)) return list;
             StreamReader sr = new StreamReader(path);

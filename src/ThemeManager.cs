@@ -16,7 +16,7 @@ namespace Mem
         public Theme()
         {
             name = "";
-            font = new System.Drawing.Font("Verdana" ,9);
+            font = new Font("Verdana", 9);
             frmBgColor = Color.SkyBlue;
             contentForeColor = Color.Green;
             contentBGColor = Color.White;
